@@ -1,5 +1,4 @@
 using Microsoft.CSharp.RuntimeBinder;
-using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Win32;
 using Native;
 using System;
@@ -1714,7 +1713,7 @@ namespace TubeWorkflowEditor
 				// cancels, it is removed again.
 				nqUserWasteZone nqUserWasteZone = defectsData.Workflow.AddUserWasteZone(e.IsWebZone, e.Start, e.Stop, e.LaneStart, e.LaneStop, true);
 				int count = list.Count;
-				MessageBoxResult messageBoxResult = hereMessageBox.Show($"rollMap_UserWasteZoneDefined\nLeft: {nqUserWasteZone.Start}\nRight {nqUserWasteZone.Stop}\nUnion: {count}", "Add new waste zone?", MessageBoxButton.OKCancel);
+				MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show($"rollMap_UserWasteZoneDefined\nLeft: {nqUserWasteZone.Start}\nRight {nqUserWasteZone.Stop}\nUnion: {count}", "Add new waste zone?", MessageBoxButton.OKCancel);
 				if (messageBoxResult == MessageBoxResult.Cancel)
 				{
 					defectsData.Workflow.RemoveUserWasteZone(nqUserWasteZone);
@@ -1731,7 +1730,7 @@ namespace TubeWorkflowEditor
 			else
 			{
 				nqUserWasteZone nqUserWasteZone2 = defectsData.Workflow.AddUserWasteZone(e.IsWebZone, e.Start, e.Stop, e.LaneStart, e.LaneStop, true);
-				MessageBoxResult messageBoxResult2 = hereMessageBox.Show($"rollMap_UserWasteZoneDefined\nLeft: {nqUserWasteZone2.Start}\nRight {nqUserWasteZone2.Stop}\n", "Add new waste zone?", MessageBoxButton.OKCancel);
+				MessageBoxResult messageBoxResult2 = System.Windows.MessageBox.Show($"rollMap_UserWasteZoneDefined\nLeft: {nqUserWasteZone2.Start}\nRight {nqUserWasteZone2.Stop}\n", "Add new waste zone?", MessageBoxButton.OKCancel);
 				if (messageBoxResult2 == MessageBoxResult.Cancel)
 				{
 					defectsData.Workflow.RemoveUserWasteZone(nqUserWasteZone2);
@@ -1779,7 +1778,7 @@ namespace TubeWorkflowEditor
 
 		private void rollMap_UserIgnoreZoneDefined(UserIgnoreZoneDefinitionEventArgs e)
 		{
-			hereMessageBox.Show($"rollMap_UserWasteZoneDefined StartLane: {e.LaneStart} StopLane: {e.LaneStop}");
+			System.Windows.MessageBox.Show($"rollMap_UserWasteZoneDefined StartLane: {e.LaneStart} StopLane: {e.LaneStop}");
 			defectsData.Workflow.AddUserIgnoreZone(e.Start, e.Stop, e.LaneStart, e.LaneStop, true);
 		}
 

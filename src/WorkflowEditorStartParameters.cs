@@ -3,9 +3,6 @@ namespace TubeWorkflowEditor
     using System;
     using EditorCommands;
 
-    using ComputerDevices;
-
-    using TubeWorkflow;
 
 
     /// <summary> Recieves, parses command line parameters and provides editor start parameters</summary>
@@ -169,13 +166,18 @@ namespace TubeWorkflowEditor
                 else if (argName.Equals("/OfflineMode", StringComparison.InvariantCultureIgnoreCase))
                 {
                     offlineMode = true;
-                    // Reads the next argument with no bounds check, so /OfflineMode as the last
-                    // argument throws IndexOutOfRangeException.
-                    offlineModePath = args[i + 1];
+                    // The path is read only when an argument follows, so /OfflineMode may come last.
+                    if (i + 1 < args.Length)
+                    {
+                        offlineModePath = args[i + 1];
+                    }
                 }
                 else if (argName.Equals("/AcceptedDefectColor", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    acceptedDefectColor = args[i + 1];
+                    if (i + 1 < args.Length)
+                    {
+                        acceptedDefectColor = args[i + 1];
+                    }
                 }
                 else if (argName.Equals("/AutoSave", StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using System.Windows;
-using TubeUtilities;
 using TubeWpfControls.FileDialogs;
 
 namespace TubeWorkflowEditor
@@ -43,15 +42,15 @@ namespace TubeWorkflowEditor
         /// <summary>
         /// Returns the chosen path, or null when the dialog is cancelled or closed.
         /// </summary>
-        public static string GetOpenFileName()
+        public static string GetFileName(string initialDirectory, string defaultExt, string filter)
 		{
 			// Create OpenFileDialog
 			Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
 
 
-			dlg.InitialDirectory = @"C:\Users\SampleUser\Documents";
-			dlg.DefaultExt = FileWorkflowDefaultExt;
-			dlg.Filter = FileWorkflowFilter;
+			dlg.InitialDirectory = initialDirectory;
+			dlg.DefaultExt = defaultExt;
+			dlg.Filter = filter;
 
 			Nullable<bool> result = dlg.ShowDialog();
 			if (result == true)
@@ -62,12 +61,12 @@ namespace TubeWorkflowEditor
 			return null;
 		}
 
-		public static string GetSaveFileName()
+		public static string GetSaveFileName(string defaultExt, string filter)
 		{
 			// Create SaveFileDialog
 			Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-			dlg.DefaultExt = FileWorkflowDefaultExt;
-			dlg.Filter = FileWorkflowFilter;
+			dlg.DefaultExt = defaultExt;
+			dlg.Filter = filter;
 			// Asks before replacing an existing file, so a returned path may name a file that
 			// already exists.
 			dlg.OverwritePrompt = true;

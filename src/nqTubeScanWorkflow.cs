@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
-using TubeUtilities;
 using System.Collections.Generic;
-using TubeSystem.Triggers;
 using TubeSystem.Objects;
 using TubeStorage.Xml;
 using TubeBase;
@@ -12,11 +10,12 @@ namespace TubeWorkflowEditor
     /// Options for the custom XML serializer; their meaning is defined by that attribute.
     /// </summary>
     [CustomXmlSerializationOptionsAttribute(false, true, false)]
-    public class nqTubeScanWorkflow
+    public class TubeScanWorkflow
 	{
         /// <summary>
         /// Both fields may be null when a workflow carries none.
         /// </summary>
+        public RollTicket OrderPart;
         public List<nqUserWasteZone> UserWasteZones;
         public int[] UserDisabledLanes;
     }

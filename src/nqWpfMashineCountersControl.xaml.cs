@@ -1,5 +1,5 @@
 namespace TubeWorkflowEditor
-{using System.ComponentModel;using System.Windows;using System.Windows.Controls;using System.Windows.Media;using WorkflowProcedures;using nq;
+{using System.ComponentModel;using System.Windows;using System.Windows.Controls;using System.Windows.Media;
     /// <summary>
     /// Interaction logic for nqWpfMashineCountersControl.xaml
     /// </summary>
