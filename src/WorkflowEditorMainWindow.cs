@@ -818,6 +818,84 @@ namespace TubeWorkflowEditor
 			defectOverlayBitmapPalette = new BitmapPalette(list);
 		}
 
+		public WorkflowEditorMainWindow()
+		{
+			InitializeComponent();
+			DataContext = this;
+			WorkflowEditorStartParameters startParameters = WorkflowEditorStartParameters.Instance;
+			StartMode = startParameters.DemoMode ? eStartMode.DemoMode : (startParameters.OfflineMode ? eStartMode.OfflineMode : eStartMode.OnlineMode);
+			liveWatch = new Stopwatch();
+			SelectedDefectEntry = new SelectedDefectEntry();
+			currentJobInfo = new TubeSystem.Workflow.JobInfo();
+			webNetCounters = new WebNetCountersSupport();
+			CurrentClearCounter = int.MinValue;
+			rollTicketQueues = new PressRollTicketQueues(nqDirectory.PathProcessData);
+			rollTicketQueues.Input.FileWatcherEvent += rollTicketQueueInput_FileWatcherEvent;
+			rollManagementWindow = new WpfRollManagementWindow(rollTicketQueues);
+			rollManagementWindow.LoadRoll += RollManagementWindow_LoadRoll;
+			rollManagementWindow.SealRollEvent += RollManagementWindow_SealRollEvent;
+			rollManagementWindow.SkipRollEvent += RollManagementWindow_SkipRollEvent;
+			rollManagementWindow.GarbageRollEvent += RollManagementWindow_GarbageRollEvent;
+			JumpPreviousActionAnimation = CreateButtonPressedActionAnimation(button_Previous, 200.0);
+			JumpNextActionAnimation = CreateButtonPressedActionAnimation(button_Next, 200.0);
+			DefectAcceptActionAnimation = CreateButtonPressedActionAnimation(Button_Defect_Accept, 200.0);
+			DefectStopActionAnimation = CreateButtonPressedActionAnimation(Button_Defect_Stop, 200.0);
+			DefectToggleActionAnimation = CreateButtonPressedActionAnimation(Button_Defect_Toggle, 200.0);
+			Loaded += MainWindow_Loaded;
+			Activated += MainWindow_Activated;
+			Closing += WorkflowEditorMainWindow_Closing;
+			if (startParameters.DebugButtonsVisible)
+			{
+				Resources["DebugVisible"] = Visibility.Visible;
+				Resources["DebugEnable"] = true;
+			}
+			if (startParameters.ZoomWindow)
+			{
+				ZoomViewWindowSetup(null);
+			}
+			cbActiveLanes.ItemsSource = Enumerable.Range(1, RollMapMaxActiveLanes);
+			DefaultSetupRollMap(false);
+			FullScaleZoomOnStartup = true;
+			defectsData = OfflineDefectsDataInstance;
+			// The server is not asked in offline or demo mode.
+			wasTubeScanServerOnlineAtStartUp = StartMode == eStartMode.OnlineMode && AllServicesUp();
+			if (StartMode == eStartMode.DemoMode)
+			{
+				DemoSetupRollMap();
+			}
+			else if (wasTubeScanServerOnlineAtStartUp)
+			{
+				if (startParameters.AutoConnect)
+				{
+					SwitchOfflineToOnline();
+				}
+				else
+				{
+					OfflineSetupWhileTubeScanRunning();
+				}
+			}
+			else
+			{
+				LoadItemAndItsWorkflow(rollTicketQueues.Input.Peek());
+			}
+			if (startParameters.AutoUpdate)
+			{
+				IsRollMapAutoUpdate = IsRollMapOnline;
+			}
+			if (startParameters.AutoSave)
+			{
+				StartDispatcherTimer(ref AutoSaveTimer, AutoSaveTimer_Tick, TimeSpan.FromMinutes(startParameters.AutoSaveInterval_min));
+			}
+		}
+
+		private void AutoSaveTimer_Tick(object sender, EventArgs e)
+		{
+			if (!string.IsNullOrEmpty(CurrentOrderAbsoluteDirectory))
+			{
+				SaveWorkflow(GenerateCompleteWorkflowDataPath(CurrentOrderAbsoluteDirectory, CurrentOrderRelativeDirectoryOrTicketName));
+			}
+		}
+
 		private static void Run()
 		{
 			Timeline.DesiredFrameRateProperty.OverrideMetadata(typeof(Timeline), new FrameworkPropertyMetadata
@@ -1792,6 +1870,10 @@ namespace TubeWorkflowEditor
 		{
 			// The zoom window stays normal when frozen or offline. It is minimized only during a
 			// live, running update.
+			if (imageViewWindow == null)
+			{
+				return;
+			}
 			if (isFrozen || !IsRollMapOnline)
 			{
 				imageViewWindow.WindowState = WindowState.Normal;
