@@ -42,154 +42,327 @@ namespace TubeSystem.Objects.Workflow
 			DefectsData = defectsData;
 		}
 
+		private void Changed(NotifyAction action = NotifyAction.WorkflowChanged)
+		{
+			DefectsData?.ExternalUpdateAllPresenters(action);
+		}
+
+		/// <summary>
+		/// Inserts the defect into the list, keeping the list ordered by position.
+		/// </summary>
+		private static void Insert(nqListLaneError list, LaneError error)
+		{
+			int index = list.FindIndex(e => e.DefectPosition > error.DefectPosition);
+			list.Insert(index < 0 ? list.Count : index, error);
+		}
+
+		/// <summary>
+		/// Moves the defect at this lane and position from the defects to the accepted ones (accept) or back; false when there is none.
+		/// </summary>
+		internal bool MoveDefect(int lane, double position, bool accept)
+		{
+			if (DefectsData == null || lane < 0 || lane >= DefectsData.Channels)
+			{
+				return false;
+			}
+			nqListLaneError from = accept ? DefectsData.Defects[lane] : AcceptedDefects[lane];
+			LaneError error = from.Find(e => e.DefectPosition == position);
+			if (error == null)
+			{
+				return false;
+			}
+			from.Remove(error);
+			Insert(accept ? AcceptedDefects[lane] : DefectsData.Defects[lane], error);
+			Changed(NotifyAction.DataChanged);
+			return true;
+		}
+
 		public void AcceptDefect(SelectedDefectEntry entry)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			MoveDefect(entry.Lane, entry.DefectPosition, true);
 		}
 
 		public void RejectDefect(SelectedDefectEntry entry)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			MoveDefect(entry.Lane, entry.DefectPosition, false);
+		}
+
+		/// <summary>
+		/// Moves the defects inside the zone: accept (true), reject (false) or each to the other side (null).
+		/// </summary>
+		private void MoveDefectsInZone(nqUserIgnoreZone zone, bool? accept)
+		{
+			if (DefectsData == null)
+			{
+				return;
+			}
+			for (int lane = Math.Max(zone.LaneStart, 0); lane <= Math.Min(zone.LaneStop, DefectsData.Channels - 1); lane++)
+			{
+				List<LaneError> notAccepted = DefectsData.Defects[lane].FindAll(e => zone.Start <= e.DefectPosition && e.DefectPosition <= zone.Stop);
+				List<LaneError> accepted = AcceptedDefects[lane].FindAll(e => zone.Start <= e.DefectPosition && e.DefectPosition <= zone.Stop);
+				if (accept != false)
+				{
+					notAccepted.ForEach(e => { DefectsData.Defects[lane].Remove(e); Insert(AcceptedDefects[lane], e); });
+				}
+				if (accept != true)
+				{
+					accepted.ForEach(e => { AcceptedDefects[lane].Remove(e); Insert(DefectsData.Defects[lane], e); });
+				}
+			}
+			Changed(NotifyAction.DataChanged);
 		}
 
 		public void AcceptDefectsInIgnoreZone(nqUserIgnoreZone zone)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			MoveDefectsInZone(zone, true);
 		}
 
 		public void RejectDefectsInIgnoreZone(nqUserIgnoreZone zone)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			MoveDefectsInZone(zone, false);
 		}
 
 		public void ToggleDefectsInIgnoreZone(nqUserIgnoreZone zone)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			MoveDefectsInZone(zone, null);
 		}
 
+		/// <summary>
+		/// Adds the zone with Start &lt;= Stop and LaneStart &lt;= LaneStop; a selected new zone is the only selected one.
+		/// </summary>
 		public nqUserIgnoreZone AddUserIgnoreZone(double start, double stop, int laneStart, int laneStop, bool select)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			if (select)
+			{
+				UserIgnoreZoneCollection.ForEach(z => z.IsSelected = false);
+			}
+			nqUserIgnoreZone zone = new nqUserIgnoreZone { Start = Math.Min(start, stop), Stop = Math.Max(start, stop), LaneStart = Math.Min(laneStart, laneStop), LaneStop = Math.Max(laneStart, laneStop), IsSelected = select };
+			UserIgnoreZoneCollection.Add(zone);
+			Changed();
+			return zone;
 		}
 
 		public nqUserIgnoreZone GetFirstSelectedUserIgnoreZone()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return UserIgnoreZoneCollection.Find(z => z.IsSelected);
 		}
 
 		public bool HasSelectedUserIgnoreZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return UserIgnoreZoneCollection.Exists(z => z.IsSelected);
 		}
 
 		public void RemoveSelectedUserIgnoreZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			UserIgnoreZoneCollection.RemoveAll(z => z.IsSelected);
+			Changed();
 		}
 
 		public void ClearAllUserIgnoreZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			UserIgnoreZoneCollection.Clear();
+			Changed();
 		}
 
 		public nqUserWasteZone AddUserWasteZone(bool isWebZone, double start, double stop, int laneStart, int laneStop, bool select)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			nqUserWasteZone zone = new nqUserWasteZone { IsWebZone = isWebZone, Start = Math.Min(start, stop), Stop = Math.Max(start, stop), LaneStart = Math.Min(laneStart, laneStop), LaneStop = Math.Max(laneStart, laneStop), IsSelected = select };
+			UserWasteZoneCollection.Add(zone);
+			Changed();
+			return zone;
 		}
 
 		public void RemoveUserWasteZone(nqUserWasteZone zone)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			UserWasteZoneCollection.Remove(zone);
+			Changed();
 		}
 
+		/// <summary>
+		/// The zones of the same kind that overlap the range (and, for lane zones, the lanes); null when none does.
+		/// </summary>
 		public List<nqWasteStartStop> CheckWasteZoneUnion(bool isWebZone, double start, double stop, int laneStart, int laneStop)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			double low = Math.Min(start, stop), high = Math.Max(start, stop);
+			int laneLow = Math.Min(laneStart, laneStop), laneHigh = Math.Max(laneStart, laneStop);
+			List<nqWasteStartStop> zones = UserWasteZoneCollection.FindAll(z => z.IsWebZone == isWebZone && z.Start <= high && low <= z.Stop
+				&& (isWebZone || (z.LaneStart <= laneHigh && laneLow <= z.LaneStop))).ConvertAll(z => (nqWasteStartStop)z);
+			return zones.Count > 0 ? zones : null;
 		}
 
 		public static void UnionWasteZone(ref double start, ref double stop, List<nqWasteStartStop> zones)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			foreach (nqWasteStartStop zone in zones)
+			{
+				start = Math.Min(start, zone.Start);
+				stop = Math.Max(stop, zone.Stop);
+			}
 		}
 
+		/// <summary>
+		/// Removes the listed zones and adds one zone over start..stop; its lanes also cover the listed lane zones, so no waste is lost.
+		/// </summary>
 		public void ReplaceUserWasteZones(bool isWebZone, double start, double stop, List<nqWasteStartStop> zones, int laneStart, int laneStop, bool select = true)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			int laneLow = Math.Min(laneStart, laneStop), laneHigh = Math.Max(laneStart, laneStop);
+			foreach (nqUserWasteZone zone in zones)
+			{
+				UserWasteZoneCollection.Remove(zone);
+				laneLow = Math.Min(laneLow, zone.LaneStart);
+				laneHigh = Math.Max(laneHigh, zone.LaneStop);
+			}
+			AddUserWasteZone(isWebZone, start, stop, laneLow, laneHigh, select);
 		}
 
 		public nqUserWasteZone GetFirstMoveConfirmedUserWasteZone()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return UserWasteZoneCollection.Find(z => z.IsMoveConfirmed);
 		}
 
 		public bool HasSelectedUserWasteZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return UserWasteZoneCollection.Exists(z => z.IsSelected);
 		}
 
 		public void UnselectUserWasteZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			UserWasteZoneCollection.ForEach(z => z.IsSelected = false);
+			Changed();
 		}
 
 		public void RemoveSelectedtUserWasteZones()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			UserWasteZoneCollection.RemoveAll(z => z.IsSelected);
+			Changed();
 		}
 
+		/// <summary>
+		/// Replaces the waste zones by these (none when null).
+		/// </summary>
 		public void SetUserWasteZones(List<nqUserWasteZone> zones)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			List<nqUserWasteZone> copy = zones == null ? new List<nqUserWasteZone>() : new List<nqUserWasteZone>(zones);
+			UserWasteZoneCollection.Clear();
+			UserWasteZoneCollection.AddRange(copy);
+			Changed();
 		}
 
+		/// <summary>
+		/// Makes this lane the only selected one (none when the lane is out of range).
+		/// </summary>
 		public void SelectLane(int lane)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			for (int i = 0; i < UserLaneState.Length; i++)
+			{
+				UserLaneState[i] = i == lane ? UserLaneState[i] | nqLaneState.Selected : UserLaneState[i] & ~nqLaneState.Selected;
+			}
+			Changed();
 		}
 
 		public void UnselectAllLanes()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			SelectLane(-1);
 		}
 
 		public bool HasSelectedLane()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return Array.Exists(UserLaneState, s => s.HasFlag(nqLaneState.Selected));
 		}
 
 		public bool IsSelectedLaneDisabled()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			return Array.Exists(UserLaneState, s => s.HasFlag(nqLaneState.Selected | nqLaneState.UserDisabled));
+		}
+
+		/// <summary>
+		/// Sets (true), clears (false) or flips (null) UserDisabled on the selected lanes.
+		/// </summary>
+		private void SetSelectedLanesDisabled(bool? disable)
+		{
+			for (int i = 0; i < UserLaneState.Length; i++)
+			{
+				if (UserLaneState[i].HasFlag(nqLaneState.Selected))
+				{
+					bool disabled = disable ?? !UserLaneState[i].HasFlag(nqLaneState.UserDisabled);
+					UserLaneState[i] = disabled ? UserLaneState[i] | nqLaneState.UserDisabled : UserLaneState[i] & ~nqLaneState.UserDisabled;
+				}
+			}
+			Changed();
 		}
 
 		public void EnableSelectedLanes()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			SetSelectedLanesDisabled(false);
 		}
 
 		public void DisableSelectedLanes()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			SetSelectedLanesDisabled(true);
 		}
 
 		public void ToggleSelectedLanes()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			SetSelectedLanesDisabled(null);
 		}
 
+		/// <summary>
+		/// Sets UserDisabled on these lanes; null disables nothing.
+		/// </summary>
 		public void DisableLanes(int[] lanes)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			foreach (int lane in lanes ?? new int[0])
+			{
+				UserLaneState[lane] |= nqLaneState.UserDisabled;
+			}
+			Changed();
 		}
 
+		/// <summary>
+		/// Accepted defects go back to the defects in both modes.
+		/// </summary>
 		public void Clear(ClearWorkflowMode mode)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			bool all = mode == ClearWorkflowMode.ResetWorkflow;
+			for (int i = 0; i < DefectsData.Channels; i++)
+			{
+				if (DefectsData != null)
+				{
+					AcceptedDefects[i].ForEach(e => Insert(DefectsData.Defects[i], e));
+				}
+				AcceptedDefects[i].Clear();
+				// ResetWorkflowUnselectedOnly keeps the selected zones and the state of the selected lanes; everything else is reset.
+				if (all || !UserLaneState[i].HasFlag(nqLaneState.Selected))
+				{
+					UserLaneState[i] = nqLaneState.None;
+				}
+			}
+			UserWasteZoneCollection.RemoveAll(z => all || !z.IsSelected);
+			UserIgnoreZoneCollection.RemoveAll(z => all || !z.IsSelected);
+			Changed(NotifyAction.DataChanged);
 		}
 
+		/// <summary>
+		/// Replaces the accepted defects, zones and lane states by those of the other workflow;
+		/// the accepted defects that the other does not accept go back to the defects.
+		/// </summary>
 		public void AssignData(DefectWorkflowData data)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			for (int i = 0; i < DefectsData.Channels; i++)
+			{
+				nqListLaneError accepted = data.AcceptedDefects[i];
+				if (DefectsData != null)
+				{
+					AcceptedDefects[i].FindAll(e => !accepted.Exists(a => a.DefectPosition == e.DefectPosition)).ForEach(e => Insert(DefectsData.Defects[i], e));
+				}
+				AcceptedDefects[i].Clear();
+				AcceptedDefects[i].AddRange(data.AcceptedDefects[i]);
+				UserLaneState[i] = data.UserLaneState[i];
+			}
+			UserWasteZoneCollection.Clear();
+			UserWasteZoneCollection.AddRange(data.UserWasteZoneCollection);
+			UserIgnoreZoneCollection.Clear();
+			UserIgnoreZoneCollection.AddRange(data.UserIgnoreZoneCollection);
+			Changed();
 		}
 	}
 }

@@ -35,37 +35,99 @@ namespace TubeSystem.Objects
 
 		public void rmwAddLaneDefect(int lane, double position, int defectStorageIndex, int eventStorageIndex)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			Defects[lane].Add(new LaneError { Lane = lane, DefectPosition = position, DefectStorageIndex = defectStorageIndex, EventStorageIndex = eventStorageIndex });
+			Extend(position);
+			ExternalUpdateAllPresenters(NotifyAction.DataChanged);
 		}
 
 		public void rmwAddTrackEvent(int track, double position, int eventStorageIndex, int defectStorageIndex)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			TrackEvents[track].Add(new LaneError { Lane = track, DefectPosition = position, DefectStorageIndex = defectStorageIndex, EventStorageIndex = eventStorageIndex });
+			Extend(position);
+			ExternalUpdateAllPresenters(NotifyAction.DataChanged);
 		}
 
+		private void Extend(double position)
+		{
+			Maximum = Math.Max(Maximum, position);
+			Minimum = Math.Min(Minimum, position);
+		}
+
+		/// <summary>
+		/// Empties the defects and track events; the workflow is cleared by its own Clear.
+		/// </summary>
 		public void Clear()
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			for (int i = 0; i < Channels; i++)
+			{
+				Defects[i].Clear();
+				TrackEvents[i].Clear();
+			}
+			Minimum = 0.0;
+			Maximum = 0.0;
+			ExternalUpdateAllPresenters(NotifyAction.Cleared);
 		}
 
+		/// <summary>
+		/// Bit i set when lane i lies in a user waste zone at this position; a web zone covers every lane.
+		/// </summary>
 		public uint GetWasteMask(double position)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			uint mask = 0;
+			foreach (nqUserWasteZone zone in Workflow.UserWasteZoneCollection)
+			{
+				if (zone.Start <= position && position <= zone.Stop)
+				{
+					mask |= zone.IsWebZone ? uint.MaxValue : LaneMask(zone.LaneStart, zone.LaneStop);
+				}
+			}
+			return mask;
 		}
 
+		internal static uint LaneMask(int laneStart, int laneStop)
+		{
+			uint mask = 0;
+			for (int lane = Math.Max(laneStart, 0); lane <= Math.Min(laneStop, Channels - 1); lane++)
+			{
+				mask |= 1u << lane;
+			}
+			return mask;
+		}
+
+		/// <summary>
+		/// Accepts the selected defect when it is not accepted, else rejects it.
+		/// Returns 1 when it is now accepted, 2 when it is now rejected, 0 when no such defect is on an active lane.
+		/// </summary>
 		public int ToggleDefect(SelectedDefectEntry entry, int activeLanes)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			if (entry.Lane < 0 || entry.Lane >= activeLanes)
+			{
+				return 0;
+			}
+			if (Workflow.MoveDefect(entry.Lane, entry.DefectPosition, true))
+			{
+				return 1;
+			}
+			return Workflow.MoveDefect(entry.Lane, entry.DefectPosition, false) ? 2 : 0;
 		}
 
 		public void ReAssignWorkflowData(DefectWorkflowData workflow)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			Workflow = workflow;
+			workflow.DefectsData = this;
+			ExternalUpdateAllPresenters(NotifyAction.WorkflowChanged);
 		}
 
 		public void ExternalUpdateAllPresenters(NotifyAction action)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			DefectRegistrar?.Presenter?.DefectsChanged(this, action);
+			if (BookmarksRegistrar != null)
+			{
+				foreach (IBookmarksPresenter presenter in BookmarksRegistrar.Presenters.ToArray())
+				{
+					presenter.BookmarksChanged(this, action);
+				}
+			}
 		}
 	}
 }

@@ -22,19 +22,67 @@ namespace TubeSystem.Workflow.NetCounters
 		[DataMember] public double TotalDifference;
 		[DataMember] public double TotalDifferenceExclSingleAccepted;
 
+		/// <summary>
+		/// Counts in labels; a defect lies inside a zone when GetWasteMask of its position has its lane.
+		/// </summary>
 		public void calculateNetCounters(DefectsData defectsData, int activeLanes)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			ZonesSpaceInLabels = 0.0;
+			foreach (nqUserWasteZone zone in defectsData.Workflow.UserWasteZoneCollection)
+			{
+				ZonesSpaceInLabels += (zone.Stop - zone.Start) * (zone.IsWebZone ? activeLanes : zone.LaneStop - zone.LaneStart + 1);
+			}
+			NotAcceptedTotalDefectsCount = 0;
+			AcceptedLabelsCount = 0;
+			WonLabelsByAcceptedErrorCount = 0;
+			for (int lane = 0; lane < DefectsData.Channels; lane++)
+			{
+				foreach (LaneError error in defectsData.Defects[lane])
+				{
+					NotAcceptedTotalDefectsCount += IsInZone(defectsData, error) ? 1 : 0;
+				}
+				foreach (LaneError error in defectsData.Workflow.AcceptedDefects[lane])
+				{
+					if (IsInZone(defectsData, error))
+					{
+						AcceptedLabelsCount++;
+					}
+					else
+					{
+						WonLabelsByAcceptedErrorCount++;
+					}
+				}
+			}
+			LostLabelsInUserWasteZones = ZonesSpaceInLabels - NotAcceptedTotalDefectsCount;
+			TotalDifference = WonLabelsByAcceptedErrorCount - LostLabelsInUserWasteZones;
+			TotalDifferenceExclSingleAccepted = -LostLabelsInUserWasteZones;
+		}
+
+		private static bool IsInZone(DefectsData defectsData, LaneError error)
+		{
+			return (defectsData.GetWasteMask(error.DefectPosition) & (1u << error.Lane)) != 0;
 		}
 
 		public void SetRollDescription(RollTicket roll, bool resetNetCounters)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			SetRollDescription(roll.ProductName, roll.RollNumber, new Guid(roll.RollId), resetNetCounters);
 		}
 
 		public void SetRollDescription(string productName, int rollNumber, Guid orderGuid, bool resetNetCounters)
 		{
-			throw new NotImplementedException("Roll data and workflow rules");
+			ProductName = productName;
+			RollNumber = rollNumber;
+			OrderGuid = orderGuid;
+			if (resetNetCounters)
+			{
+				ZonesSpaceInLabels = 0.0;
+				NotAcceptedTotalDefectsCount = 0;
+				AcceptedLabelsCount = 0;
+				LostLabelsInUserWasteZones = 0.0;
+				WonLabelsByAcceptedErrorCount = 0;
+				TotalDifference = 0.0;
+				TotalDifferenceExclSingleAccepted = 0.0;
+			}
 		}
 	}
 }
