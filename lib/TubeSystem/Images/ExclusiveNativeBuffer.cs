@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using TubeRecorder.DefectFile;
 
 namespace Native
@@ -23,14 +24,17 @@ namespace Native
 			Buffer = new byte[columns * rows * 4];
 		}
 
+		/// <summary>
+		/// Keeps the worker's copy and the window's read of the buffer apart (a Monitor on the buffer).
+		/// </summary>
 		public void Lock()
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			Monitor.Enter(Buffer);
 		}
 
 		public void Unlock()
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			Monitor.Exit(Buffer);
 		}
 	}
 }
@@ -43,17 +47,35 @@ namespace TubeBase
 	{
 		public static void AsDefectImageToBuffer(nqDefectFileEntry entry, ExclusiveNativeBuffer buffer)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			CopyToBuffer(entry, entry.DefectImage, buffer);
 		}
 
+		/// <summary>
+		/// The mask keeps one byte a pixel.
+		/// </summary>
 		public static void AsDefectMaskToByteBuffer(nqDefectFileEntry entry, ExclusiveNativeBuffer buffer)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			CopyToBuffer(entry, entry.MaskImage, buffer);
 		}
 
 		public static void AsReferenceImageToBuffer(nqDefectFileEntry entry, ExclusiveNativeBuffer buffer)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			CopyToBuffer(entry, entry.ReferenceImage, buffer);
+		}
+
+		private static void CopyToBuffer(nqDefectFileEntry entry, byte[] image, ExclusiveNativeBuffer buffer)
+		{
+			buffer.Lock();
+			try
+			{
+				System.Buffer.BlockCopy(image, 0, buffer.Buffer, 0, image.Length);
+				buffer.ColumnsInUse = entry.ImageWidth;
+				buffer.RowsInUse = entry.ImageHeight;
+			}
+			finally
+			{
+				buffer.Unlock();
+			}
 		}
 	}
 }

@@ -67,32 +67,113 @@ namespace TubeBase
 	/// </summary>
 	public class nQLinkDynamicRollMapProcessingClass : IDisposable
 	{
+		private readonly object sync = new object();
+		private readonly DefectImageBuffers buffers;
+		private readonly bool convertMaskToBgra;
+		private readonly Thread thread;
+		private nqDefectFile defectFile;
+		private RollTicket ticket;
+		private int? selectedDefectIndex;
+		private uint selectedWasteMask;
+		private bool finish;
+
+		/// <summary>
+		/// convertMaskToBgra is true online, where the window copies the current entry into the
+		/// buffers itself; otherwise the worker copies it.
+		/// </summary>
 		public nQLinkDynamicRollMapProcessingClass(DefectImageBuffers buffers, RollTicket ticket, nqDefectFile defectFile, bool convertMaskToBgra)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
-		}
-
-		public ThreadState? ThreadState
-		{
-			get
+			this.buffers = buffers;
+			this.ticket = ticket;
+			this.defectFile = defectFile;
+			this.convertMaskToBgra = convertMaskToBgra;
+			thread = new Thread(Run)
 			{
-				throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
-			}
+				Name = "Roll Map Processing Thread",
+				IsBackground = true
+			};
+			thread.Start();
 		}
 
+		public ThreadState? ThreadState => thread?.ThreadState;
+
+		/// <summary>
+		/// Hands the selection to the worker; only the latest one waiting is processed.
+		/// </summary>
 		public void SelectStorageIndicies(int defectStorageIndex, int eventStorageIndex, uint wasteMask)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			lock (sync)
+			{
+				selectedDefectIndex = defectStorageIndex;
+				selectedWasteMask = wasteMask;
+				Monitor.Pulse(sync);
+			}
 		}
 
 		public void SetDefectFile(nqDefectFile defectFile, RollTicket ticket)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			lock (sync)
+			{
+				this.defectFile = defectFile;
+				this.ticket = ticket;
+			}
 		}
 
 		public void Dispose()
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			lock (sync)
+			{
+				finish = true;
+				Monitor.Pulse(sync);
+			}
+			thread.Join();
+		}
+
+		private void Run()
+		{
+			while (true)
+			{
+				int index;
+				uint wasteMask;
+				nqDefectFile file;
+				RollTicket rollTicket;
+				lock (sync)
+				{
+					while (!finish && !selectedDefectIndex.HasValue)
+					{
+						Monitor.Wait(sync);
+					}
+					if (finish)
+					{
+						return;
+					}
+					index = selectedDefectIndex.Value;
+					selectedDefectIndex = null;
+					wasteMask = selectedWasteMask;
+					file = defectFile;
+					rollTicket = ticket;
+				}
+				if (file == null)
+				{
+					continue;
+				}
+				try
+				{
+					nqDefectFileEntry entry = file.ReadEntry(index);
+					if (!convertMaskToBgra)
+					{
+						nqExclusiveNativeBufferFileExtension.AsDefectImageToBuffer(entry, buffers.Defect);
+						nqExclusiveNativeBufferFileExtension.AsDefectMaskToByteBuffer(entry, buffers.Mask);
+						nqExclusiveNativeBufferFileExtension.AsReferenceImageToBuffer(entry, buffers.Reference);
+					}
+					SequentialTasks.ConcurrentTasksQLink.Add(new ShowDefectImageTask { WasteMask = wasteMask, RollTicket = rollTicket });
+				}
+				catch (Exception ex)
+				{
+					// A selection that cannot be read is logged; the worker waits for the next one.
+					TubeLog.nqLog.LogException(ex);
+				}
+			}
 		}
 	}
 }

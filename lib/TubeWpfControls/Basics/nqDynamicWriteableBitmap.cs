@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Threading;
+using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 
 namespace Native
 {
@@ -10,11 +13,13 @@ namespace Native
 	/// </summary>
 	public class nqDynamicWriteableBitmap
 	{
+		private BitmapPalette palette;
+
 		public WriteableBitmap Source { get; private set; }
 
 		public nqDynamicWriteableBitmap(int pixelWidth, int pixelHeight, double dpiX, double dpiY, PixelFormat pixelFormat, BitmapPalette palette)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			Create(pixelWidth, pixelHeight, dpiX, dpiY, pixelFormat, palette);
 		}
 
 		/// <summary>
@@ -22,7 +27,18 @@ namespace Native
 		/// </summary>
 		public bool ReArrange(int pixelWidth, int pixelHeight, double dpiX, double dpiY, PixelFormat pixelFormat, BitmapPalette palette)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			if (Source.PixelWidth == pixelWidth && Source.PixelHeight == pixelHeight && Source.Format == pixelFormat && this.palette == palette)
+			{
+				return false;
+			}
+			Create(pixelWidth, pixelHeight, dpiX, dpiY, pixelFormat, palette);
+			return true;
+		}
+
+		private void Create(int pixelWidth, int pixelHeight, double dpiX, double dpiY, PixelFormat pixelFormat, BitmapPalette palette)
+		{
+			this.palette = palette;
+			Source = new WriteableBitmap(pixelWidth, pixelHeight, dpiX, dpiY, pixelFormat, palette);
 		}
 	}
 
@@ -30,12 +46,20 @@ namespace Native
 	{
 		public static void WritePixels1Bpp(this ExclusiveNativeBuffer buffer, ref nqDynamicWriteableBitmap bitmap, int x, int y, int width, int height, int offset)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			WritePixels(buffer, bitmap, x, y, width, height, offset, 1);
 		}
 
 		public static void WritePixels4Bpp(this ExclusiveNativeBuffer buffer, ref nqDynamicWriteableBitmap bitmap, int x, int y, int width, int height, int offset)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			WritePixels(buffer, bitmap, x, y, width, height, offset, 4);
+		}
+
+		/// <summary>
+		/// The rows keep the buffer's stride (ColumnsInUse), even when fewer columns are written.
+		/// </summary>
+		private static void WritePixels(ExclusiveNativeBuffer buffer, nqDynamicWriteableBitmap bitmap, int x, int y, int width, int height, int offset, int bytesPerPixel)
+		{
+			bitmap.Source.WritePixels(new Int32Rect(x, y, width, height), buffer.Buffer, buffer.ColumnsInUse * bytesPerPixel, offset);
 		}
 	}
 }
@@ -49,7 +73,16 @@ namespace TubeWpfControls
 		/// </summary>
 		public static bool JoinWithPumping(Thread thread, int milliseconds)
 		{
-			throw new NotImplementedException("Defect images: buffers, bitmaps and the viewing thread");
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!thread.Join(10))
+			{
+				if (watch.ElapsedMilliseconds >= milliseconds)
+				{
+					return false;
+				}
+				Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
+			}
+			return true;
 		}
 	}
 }
