@@ -1709,7 +1709,7 @@ namespace TubeWorkflowEditor
 			}
 			else
 			{
-				dynamicRollMapProcessingClass.SetDefectFile(_defectFile, _ticket);
+				dynamicRollMapProcessingClass.SetDefectFile(_defectFile, _ticket, convertMaskToBgra);
 			}
 		}
 

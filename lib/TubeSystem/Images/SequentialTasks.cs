@@ -69,7 +69,7 @@ namespace TubeBase
 	{
 		private readonly object sync = new object();
 		private readonly DefectImageBuffers buffers;
-		private readonly bool convertMaskToBgra;
+		private bool convertMaskToBgra;
 		private readonly Thread thread;
 		private nqDefectFile defectFile;
 		private RollTicket ticket;
@@ -110,12 +110,13 @@ namespace TubeBase
 			}
 		}
 
-		public void SetDefectFile(nqDefectFile defectFile, RollTicket ticket)
+		public void SetDefectFile(nqDefectFile defectFile, RollTicket ticket, bool convertMaskToBgra)
 		{
 			lock (sync)
 			{
 				this.defectFile = defectFile;
 				this.ticket = ticket;
+				this.convertMaskToBgra = convertMaskToBgra;
 			}
 		}
 
@@ -137,6 +138,7 @@ namespace TubeBase
 				uint wasteMask;
 				nqDefectFile file;
 				RollTicket rollTicket;
+				bool copyEntry;
 				lock (sync)
 				{
 					while (!finish && !selectedDefectIndex.HasValue)
@@ -152,6 +154,7 @@ namespace TubeBase
 					wasteMask = selectedWasteMask;
 					file = defectFile;
 					rollTicket = ticket;
+					copyEntry = !convertMaskToBgra;
 				}
 				if (file == null)
 				{
@@ -160,7 +163,7 @@ namespace TubeBase
 				try
 				{
 					nqDefectFileEntry entry = file.ReadEntry(index);
-					if (!convertMaskToBgra)
+					if (copyEntry)
 					{
 						nqExclusiveNativeBufferFileExtension.AsDefectImageToBuffer(entry, buffers.Defect);
 						nqExclusiveNativeBufferFileExtension.AsDefectMaskToByteBuffer(entry, buffers.Mask);
