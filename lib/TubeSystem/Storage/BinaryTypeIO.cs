@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using TubeStorage.Persistence;
 using TubeSystem;
+using TubeSystem.Objects;
 
 namespace TubeStorage.Persistence
 {
@@ -30,24 +31,71 @@ namespace TubeStorage.Binary
 			this.registry = registry;
 		}
 
+		private const int Magic = 0x4F494254; // "TBIO"
+		private const int CurrentVersion = 1;
+
+		/// <summary>
+		/// The version read by ReadStart; passed to each value's BinaryRead.
+		/// </summary>
+		public int Version { get; private set; } = CurrentVersion;
+
 		public void WriteStart(BinaryWriter writer)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			writer.Write(Magic);
+			writer.Write(CurrentVersion);
 		}
 
 		public void ReadStart(BinaryReader reader)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			if (reader.ReadInt32() != Magic)
+			{
+				throw new InvalidDataException("Not a binary type file.");
+			}
+			Version = reader.ReadInt32();
 		}
 
 		public void BinaryWrite(BinaryWriter writer, IBinaryAccess value)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			writer.Write(registry.GetTypeId(value.GetType()));
+			value.BinaryWrite(this, writer);
 		}
 
 		public dynamic BinaryRead(BinaryReader reader)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			Type type = registry.GetTypeById(reader.ReadInt32());
+			IBinaryAccess value = (IBinaryAccess)(type == typeof(DefectsData) ? new DefectsData(null, null) : Activator.CreateInstance(type));
+			value.BinaryRead(this, reader, Version);
+			return value;
+		}
+
+		/// <summary>
+		/// Writes lists of lane errors (one per lane or track): count, then lane, position and storage indices of each.
+		/// </summary>
+		internal static void WriteLaneErrors(BinaryWriter writer, nqListLaneError[] lists)
+		{
+			foreach (nqListLaneError list in lists)
+			{
+				writer.Write(list.Count);
+				foreach (LaneError error in list)
+				{
+					writer.Write(error.Lane);
+					writer.Write(error.DefectPosition);
+					writer.Write(error.DefectStorageIndex);
+					writer.Write(error.EventStorageIndex);
+				}
+			}
+		}
+
+		internal static void ReadLaneErrors(BinaryReader reader, nqListLaneError[] lists)
+		{
+			foreach (nqListLaneError list in lists)
+			{
+				list.Clear();
+				for (int n = reader.ReadInt32(); n > 0; n--)
+				{
+					list.Add(new LaneError { Lane = reader.ReadInt32(), DefectPosition = reader.ReadDouble(), DefectStorageIndex = reader.ReadInt32(), EventStorageIndex = reader.ReadInt32() });
+				}
+			}
 		}
 	}
 }

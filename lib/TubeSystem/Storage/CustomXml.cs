@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace TubeStorage.Xml
 {
@@ -34,17 +36,33 @@ namespace TubeStorage.Xml
 
 	public static class CustomXmlSerializer
 	{
+		/// <summary>
+		/// Writes value with XmlSerializer under the given root name; the version goes into a comment before the root.
+		/// </summary>
 		public static void SerializeToFile(object value, string path, TubeXmlSerializeType serializeType, string rootName, Version version, FileOptions fileOptions)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None, 4096, fileOptions))
+			using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Indent = true }))
+			{
+				writer.WriteStartDocument();
+				writer.WriteComment(" version " + version + " ");
+				new XmlSerializer(value.GetType(), new XmlRootAttribute(rootName)).Serialize(writer, value);
+			}
 		}
 	}
 
 	public static class CustomXmlDeserializer
 	{
+		/// <summary>
+		/// Reads a file that SerializeToFile wrote; the root name is the file's own (RollTicket for item files).
+		/// </summary>
 		public static T DeserializeTypeFile<T>(string path, TubeXmlDeserializeType deserializeType)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			using (XmlReader reader = XmlReader.Create(path))
+			{
+				reader.MoveToContent();
+				return (T)new XmlSerializer(typeof(T), new XmlRootAttribute(reader.LocalName)).Deserialize(reader);
+			}
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using TubeStorage.Binary;
 using TubeStorage.Persistence;
@@ -7,14 +6,17 @@ namespace TubeSystem.Objects
 {
 	public partial class DefectsData
 	{
+		/// <summary>
+		/// Writes the track events (the .tbp file beside a roll's defect file).
+		/// </summary>
 		void IBinaryAccess.BinaryWrite(BinaryTypeIO io, BinaryWriter writer)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			BinaryTypeIO.WriteLaneErrors(writer, TrackEvents);
 		}
 
 		void IBinaryAccess.BinaryRead(BinaryTypeIO io, BinaryReader reader, int version)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			BinaryTypeIO.ReadLaneErrors(reader, TrackEvents);
 		}
 	}
 }

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using TubeStorage.Xml;
 using TubeSystem.Objects;
 
 namespace TubeSystem.Workflow.DirectoryQueues
@@ -16,38 +19,67 @@ namespace TubeSystem.Workflow.DirectoryQueues
 		public event Action<int> FileWatcherEvent;
 
 		public readonly string Path;
+		private readonly FileSystemWatcher watcher;
 
+		/// <summary>
+		/// Creates the folder when missing and raises FileWatcherEvent (the folder path's hash) on each change of an item file.
+		/// </summary>
 		public WatchingDirectoryQueue(string path)
 		{
 			Path = path;
+			Directory.CreateDirectory(path);
+			watcher = new FileSystemWatcher(path, "*.item");
+			watcher.Created += OnChanged;
+			watcher.Changed += OnChanged;
+			watcher.Deleted += OnChanged;
+			watcher.Renamed += OnChanged;
+			watcher.EnableRaisingEvents = true;
+		}
+
+		private void OnChanged(object sender, FileSystemEventArgs e)
+		{
+			FileWatcherEvent?.Invoke(Path.GetHashCode());
+		}
+
+		private string ItemPath(string name)
+		{
+			return System.IO.Path.Combine(Path, name + ".item");
 		}
 
 		public void Enqueue(T item)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			CustomXmlSerializer.SerializeToFile(item, ItemPath(item.RelativeDirectory), TubeXmlSerializeType.ToFile, "RollTicket", nqTubeScanVersion.TubeScanAssemblyVersion, FileOptions.WriteThrough);
 		}
 
 		public void Dequeue(T item)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			File.Delete(ItemPath(item.RelativeDirectory));
 		}
 
+		/// <summary>
+		/// The oldest item (by file write time, then name), or null when the queue is empty.
+		/// </summary>
 		public T Peek()
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			string oldest = Directory.GetFiles(Path, "*.item").OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f, StringComparer.Ordinal).FirstOrDefault();
+			return oldest == null ? null : CustomXmlDeserializer.DeserializeTypeFile<T>(oldest, TubeXmlDeserializeType.FromItemFile);
 		}
 
+		/// <summary>
+		/// The item of that name, or null.
+		/// </summary>
 		public T this[string name]
 		{
 			get
 			{
-				throw new NotImplementedException("Workflow files, defect file and roll queues");
+				string path = ItemPath(name);
+				return File.Exists(path) ? CustomXmlDeserializer.DeserializeTypeFile<T>(path, TubeXmlDeserializeType.FromItemFile) : null;
 			}
 		}
 
 		public QueueInfo GetQueueInfo()
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			return new QueueInfo { Enqueued = Directory.GetFiles(Path, "*.item").Length };
 		}
 	}
 
@@ -64,12 +96,17 @@ namespace TubeSystem.Workflow.DirectoryQueues
 
 		public PressRollTicketQueues(string pathProcessData)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			string queues = Path.Combine(pathProcessData, "Queues");
+			Input = new WatchingDirectoryQueue<RollTicket>(Path.Combine(queues, "Input"));
+			Production = new WatchingDirectoryQueue<RollTicket>(Path.Combine(queues, "Production"));
+			Sealed = new WatchingDirectoryQueue<RollTicket>(Path.Combine(queues, "Sealed"));
+			Skipped = new WatchingDirectoryQueue<RollTicket>(Path.Combine(queues, "Skipped"));
+			Deleted = new WatchingDirectoryQueue<RollTicket>(Path.Combine(queues, "Deleted"));
 		}
 
 		public RollTicket GetCurrentProductionRoll(string name)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			return Production[name];
 		}
 	}
 }

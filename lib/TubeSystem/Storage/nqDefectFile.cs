@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using TubeSystem.Objects;
 using TubeSystem.Objects.Workflow;
 using TubeRecorder.DefectFile;
@@ -43,13 +44,35 @@ namespace TubeRecorder.DefectFile
 		public int ImageHeight { get; protected set; }
 		public nqDefectFileEntry CurrentEntry { get; protected set; }
 
+		private const int HeaderSize = 16;
+		private const int EntryHeadSize = 20;
+		private readonly FileStream stream;
+		private readonly BinaryReader reader;
+		private readonly BinaryWriter writer;
+
+		private long EntrySize => EntryHeadSize + 9L * ImageWidth * ImageHeight;
+
 		public nqDefectFile(string directory, string name, bool readOnly) : this(directory, name, readOnly ? nqDefectFileMode.OpenReadOnly : nqDefectFileMode.OpenOrCreate)
 		{
 		}
 
+		/// <summary>
+		/// Readers share the file for writing, so a file that the server is still recording can be read;
+		/// a writer shares it for reading only.
+		/// </summary>
 		protected nqDefectFile(string directory, string name, nqDefectFileMode mode)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			Mode = mode;
+			string path = Path.Combine(directory, name + ".ndf");
+			stream = mode == nqDefectFileMode.OpenOrCreate
+				? new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read, 1)
+				: new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+			reader = new BinaryReader(stream);
+			if (mode == nqDefectFileMode.OpenOrCreate)
+			{
+				writer = new BinaryWriter(stream);
+			}
+			ReadOrWriteHeader();
 		}
 
 		/// <summary>
@@ -57,20 +80,60 @@ namespace TubeRecorder.DefectFile
 		/// </summary>
 		public nqDefectFile(string directory, string name, uint numberOfChannels, uint numberOfActiveLanes, int imageWidth, int imageHeight)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			Mode = nqDefectFileMode.OpenOrCreate;
+			NumberOfChannels = numberOfChannels;
+			NumberOfActiveLanes = numberOfActiveLanes;
+			ImageWidth = imageWidth;
+			ImageHeight = imageHeight;
+			stream = new FileStream(Path.Combine(directory, name + ".ndf"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read, 1);
+			reader = new BinaryReader(stream);
+			writer = new BinaryWriter(stream);
+			ReadOrWriteHeader();
 		}
 
-		public int EntryCount
+		private void ReadOrWriteHeader()
 		{
-			get
+			if (writer != null && stream.Length == 0)
 			{
-				throw new NotImplementedException("Workflow files, defect file and roll queues");
+				writer.Write(NumberOfChannels);
+				writer.Write(NumberOfActiveLanes);
+				writer.Write(ImageWidth);
+				writer.Write(ImageHeight);
+				stream.Flush();
+				return;
 			}
+			NumberOfChannels = reader.ReadUInt32();
+			NumberOfActiveLanes = reader.ReadUInt32();
+			ImageWidth = reader.ReadInt32();
+			ImageHeight = reader.ReadInt32();
 		}
+
+		/// <summary>
+		/// The complete entries in the file now (a shared reader sees those appended later).
+		/// </summary>
+		public int EntryCount => (int)((stream.Length - HeaderSize) / EntrySize);
 
 		public nqDefectFileEntry ReadEntry(int index)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			CurrentEntry = ReadEntry(index, true);
+			return CurrentEntry;
+		}
+
+		/// <summary>
+		/// Reads an entry, with its images or only its repeat, position and lane.
+		/// </summary>
+		internal nqDefectFileEntry ReadEntry(int index, bool images)
+		{
+			stream.Position = HeaderSize + index * EntrySize;
+			nqDefectFileEntry entry = new nqDefectFileEntry { CurrentRepeatNumber = reader.ReadUInt64(), Position = reader.ReadDouble(), Lane = reader.ReadInt32(), ImageWidth = ImageWidth, ImageHeight = ImageHeight };
+			if (images)
+			{
+				int pixels = ImageWidth * ImageHeight;
+				entry.DefectImage = reader.ReadBytes(pixels * 4);
+				entry.MaskImage = reader.ReadBytes(pixels);
+				entry.ReferenceImage = reader.ReadBytes(pixels * 4);
+			}
+			return entry;
 		}
 
 		/// <summary>
@@ -78,12 +141,22 @@ namespace TubeRecorder.DefectFile
 		/// </summary>
 		public int AppendEntry(nqDefectFileEntry entry)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			int index = EntryCount;
+			int pixels = ImageWidth * ImageHeight;
+			stream.Position = HeaderSize + index * EntrySize;
+			writer.Write(entry.CurrentRepeatNumber);
+			writer.Write(entry.Position);
+			writer.Write(entry.Lane);
+			writer.Write(entry.DefectImage, 0, pixels * 4);
+			writer.Write(entry.MaskImage, 0, pixels);
+			writer.Write(entry.ReferenceImage, 0, pixels * 4);
+			stream.Flush();
+			return index;
 		}
 
 		public void Dispose()
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			stream.Dispose();
 		}
 	}
 }
@@ -92,14 +165,34 @@ namespace TubeBase.RollMapOffline
 {
 	public static class nqRollMapOffline
 	{
+		/// <summary>
+		/// Fills defectsData's defects (index = lane) from the file's entries; the storage index is the entry index.
+		/// </summary>
 		public static void ParseRollMap(nqDefectFile file, DefectsData defectsData)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			ParseRollMapAndSkipWorkflowData(file, defectsData, null);
 		}
 
+		/// <summary>
+		/// As ParseRollMap, leaving out the defects that skipWorkflowData has accepted (same lane and position).
+		/// </summary>
 		public static void ParseRollMapAndSkipWorkflowData(nqDefectFile file, DefectsData defectsData, DefectWorkflowData skipWorkflowData)
 		{
-			throw new NotImplementedException("Workflow files, defect file and roll queues");
+			foreach (nqListLaneError list in defectsData.Defects)
+			{
+				list.Clear();
+			}
+			defectsData.Minimum = 0.0;
+			defectsData.Maximum = 0.0;
+			for (int index = 0, count = file.EntryCount; index < count; index++)
+			{
+				nqDefectFileEntry entry = file.ReadEntry(index, false);
+				defectsData.Maximum = Math.Max(defectsData.Maximum, entry.Position);
+				if (skipWorkflowData == null || !skipWorkflowData.AcceptedDefects[entry.Lane].Exists(a => a.DefectPosition == entry.Position))
+				{
+					defectsData.Defects[entry.Lane].Add(new LaneError { Lane = entry.Lane, DefectPosition = entry.Position, DefectStorageIndex = index });
+				}
+			}
 		}
 	}
 }
