@@ -193,6 +193,7 @@ namespace TubeBase.RollMapOffline
 					defectsData.Defects[entry.Lane].Add(new LaneError { Lane = entry.Lane, DefectPosition = entry.Position, DefectStorageIndex = index });
 				}
 			}
+			defectsData.ExternalUpdateAllPresenters(NotifyAction.DataChanged);
 		}
 	}
 }
