@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TubeStorage.Xml;
@@ -61,9 +62,14 @@ namespace TubeSystem.Workflow.DirectoryQueues
 		/// </summary>
 		public T Peek()
 		{
-			string oldest = Directory.GetFiles(Path, "*.item").OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f, StringComparer.Ordinal).FirstOrDefault();
-			return oldest == null ? null : CustomXmlDeserializer.DeserializeTypeFile<T>(oldest, TubeXmlDeserializeType.FromItemFile);
+			return Items.FirstOrDefault();
 		}
+
+		/// <summary>
+		/// Every item, oldest first.
+		/// </summary>
+		public IEnumerable<T> Items => Directory.GetFiles(Path, "*.item").OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f, StringComparer.Ordinal)
+			.Select(f => CustomXmlDeserializer.DeserializeTypeFile<T>(f, TubeXmlDeserializeType.FromItemFile));
 
 		/// <summary>
 		/// The item of that name, or null.
