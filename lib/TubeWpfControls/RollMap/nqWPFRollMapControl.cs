@@ -413,7 +413,7 @@ namespace TubeWpfControls.RollMap
 			{
 				SetView(lastStart, lastStop);
 			}
-			button.Content = fullView ? "Last view" : "Full scale";
+			button.Content = fullView ? "Last View" : "Full Scale";
 		}
 
 		public void Freeze(bool raiseEvent)
