@@ -79,9 +79,10 @@ namespace RemotableObjects.WcfClient
 	}
 
 	/// <summary>
-	/// The live roll's defect file, opened shared read-only while the server appends to it.
+	/// The live roll's defect file, opened shared read-only while the server appends to it. It names
+	/// IDisposable again, so that a using or an IDisposable call reaches its Dispose too.
 	/// </summary>
-	public class nqWcfDefectFile : nqDefectFile
+	public class nqWcfDefectFile : nqDefectFile, IDisposable
 	{
 		private readonly IWcfFileService channel;
 
