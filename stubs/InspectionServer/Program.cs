@@ -45,8 +45,8 @@ namespace InspectionServer
 			serviceHost.AddServiceEndpoint(typeof(IWcfRollHistoryContract), binding, "RollHistory");
 			serviceHost.AddServiceEndpoint(typeof(IWcfJobContract), binding, "Job");
 			serviceHost.AddServiceEndpoint(typeof(IWcfWorkflowContract), binding, "Workflow");
-			serviceHost.Open();
 			service.StartRoll();
+			serviceHost.Open();
 			Console.WriteLine("InspectionServer ready on " + address);
 			nqLog.LogInfo("InspectionServer ready on {0}", address);
 			int tickMs = number("tick-ms", 500);

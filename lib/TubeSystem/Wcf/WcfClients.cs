@@ -1,5 +1,4 @@
 using System;
-using System.ServiceModel;
 using RemotableObjects.WcfService.Interface;
 using TubeContracts.Rollmap;
 using TubeRecorder.DefectFile;
