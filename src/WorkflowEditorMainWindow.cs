@@ -2396,7 +2396,7 @@ namespace TubeWorkflowEditor
 					using (BinaryWriter writer = new BinaryWriter(output))
 					{
 						binaryTypeIO.WriteStart(writer);
-						DefectWorkflowData value = CurrentDefectsDataInstance.Workflow;
+						DefectWorkflowData value = defectsData.Workflow;
 						binaryTypeIO.BinaryWrite(writer, value);
 					}
 				}

@@ -166,7 +166,11 @@ namespace TubeWorkflowEditor.Tests
 				return 0;
 			};
 			fill(true);
+			DefectWorkflowData edited = w;
 			w.Clear(DefectWorkflowData.ClearWorkflowMode.ResetWorkflowUnselectedOnly);
+			w = data.Workflow;
+			Assert.Single(edited.AcceptedDefects[2]);
+			Assert.Equal(2, edited.UserWasteZoneCollection.Count);
 			Assert.Empty(w.AcceptedDefects[2]);
 			Assert.Equal(2, data.Defects[2].Count);
 			Assert.Equal(5.0, Assert.Single(w.UserWasteZoneCollection).Stop);
@@ -175,6 +179,7 @@ namespace TubeWorkflowEditor.Tests
 			Assert.Equal(nqLaneState.None, w.UserLaneState[6]);
 			fill(false);
 			w.Clear(DefectWorkflowData.ClearWorkflowMode.ResetWorkflow);
+			w = data.Workflow;
 			Assert.Empty(w.UserWasteZoneCollection);
 			Assert.Empty(w.UserIgnoreZoneCollection);
 			Assert.False(w.HasSelectedLane() || w.IsSelectedLaneDisabled());

@@ -318,27 +318,28 @@ namespace TubeSystem.Objects.Workflow
 		}
 
 		/// <summary>
-		/// Accepted defects go back to the defects in both modes.
+		/// Gives the defects a new workflow; ResetWorkflowUnselectedOnly keeps the selected zones and the state of the
+		/// selected lanes there. Accepted defects go back to the defects. This workflow stays as it was, so a caller that
+		/// holds it (OfflineSetupRollMap's skip workflow) keeps the edits.
 		/// </summary>
 		public void Clear(ClearWorkflowMode mode)
 		{
 			bool all = mode == ClearWorkflowMode.ResetWorkflow;
+			DefectWorkflowData cleared = new DefectWorkflowData();
 			for (int i = 0; i < DefectsData.Channels; i++)
 			{
 				if (DefectsData != null)
 				{
 					AcceptedDefects[i].ForEach(e => Insert(DefectsData.Defects[i], e));
 				}
-				AcceptedDefects[i].Clear();
-				// ResetWorkflowUnselectedOnly keeps the selected zones and the state of the selected lanes; everything else is reset.
-				if (all || !UserLaneState[i].HasFlag(nqLaneState.Selected))
+				if (!all && UserLaneState[i].HasFlag(nqLaneState.Selected))
 				{
-					UserLaneState[i] = nqLaneState.None;
+					cleared.UserLaneState[i] = UserLaneState[i];
 				}
 			}
-			UserWasteZoneCollection.RemoveAll(z => all || !z.IsSelected);
-			UserIgnoreZoneCollection.RemoveAll(z => all || !z.IsSelected);
-			Changed(NotifyAction.DataChanged);
+			cleared.UserWasteZoneCollection.AddRange(UserWasteZoneCollection.FindAll(z => !all && z.IsSelected));
+			cleared.UserIgnoreZoneCollection.AddRange(UserIgnoreZoneCollection.FindAll(z => !all && z.IsSelected));
+			DefectsData?.ReAssignWorkflowData(cleared);
 		}
 
 		/// <summary>
