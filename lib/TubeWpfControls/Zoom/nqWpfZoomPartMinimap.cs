@@ -8,13 +8,12 @@ using TubeBase;
 namespace TubeWpfControls.Zoom
 {
 	/// <summary>
-	/// The whole image with its mask overlay and waste lanes shaded; a click centres the viewer there.
+	/// An image with its mask overlay and the waste information to shade; a change redraws it.
 	/// </summary>
-	public class nqWpfZoomPartMinimap : FrameworkElement
+	public abstract class nqWpfZoomImageElement : FrameworkElement
 	{
-		private BitmapSource bitmap, bitmapOverlay;
-		private WasteInfo wasteInfo;
-		private static readonly Pen PartPen = new Pen(Brushes.Yellow, 1.0);
+		protected BitmapSource bitmap, bitmapOverlay;
+		protected WasteInfo wasteInfo;
 
 		public BitmapSource Bitmap
 		{
@@ -33,6 +32,14 @@ namespace TubeWpfControls.Zoom
 			get { return wasteInfo; }
 			set { wasteInfo = value; InvalidateVisual(); }
 		}
+	}
+
+	/// <summary>
+	/// The whole image with its mask overlay and waste lanes shaded; a click centres the viewer there.
+	/// </summary>
+	public class nqWpfZoomPartMinimap : nqWpfZoomImageElement
+	{
+		private static readonly Pen PartPen = new Pen(Brushes.Yellow, 1.0);
 
 		public nqWpfZoomImageViewer ZoomPartViewer { get; set; }
 
@@ -95,11 +102,9 @@ namespace TubeWpfControls.Zoom
 	/// <summary>
 	/// Shows a part of an image, with its mask overlay and waste shading, enlarged Zoom times the size that fits.
 	/// </summary>
-	public class nqWpfZoomImageViewer : FrameworkElement
+	public class nqWpfZoomImageViewer : nqWpfZoomImageElement
 	{
 		private static readonly Brush WasteBrush = new SolidColorBrush(Color.FromArgb(90, 255, 0, 0));
-		private BitmapSource bitmap, bitmapOverlay;
-		private WasteInfo wasteInfo;
 		private Point centre;
 
 		public nqWpfZoomImageViewer()
@@ -108,24 +113,6 @@ namespace TubeWpfControls.Zoom
 		}
 
 		public double Zoom { get; set; } = 3.0;
-
-		public BitmapSource Bitmap
-		{
-			get { return bitmap; }
-			set { bitmap = value; InvalidateVisual(); }
-		}
-
-		public BitmapSource BitmapOverlay
-		{
-			get { return bitmapOverlay; }
-			set { bitmapOverlay = value; InvalidateVisual(); }
-		}
-
-		public WasteInfo WasteInfo
-		{
-			get { return wasteInfo; }
-			set { wasteInfo = value; InvalidateVisual(); }
-		}
 
 		/// <summary>
 		/// The image point (in pixels) shown in the middle of the viewer.
