@@ -48,8 +48,10 @@ namespace TubeWorkflowEditor.Tests
 					writer.AppendEntry(Entry(5, 6, 4));
 				}
 				using (nqDefectFile file = new nqDefectFile(dir, "rollmap", true))
-				using (nQLinkDynamicRollMapProcessingClass processing = new nQLinkDynamicRollMapProcessingClass(buffers, ticket, file, online))
+				using (nQLinkDynamicRollMapProcessingClass processing = new nQLinkDynamicRollMapProcessingClass(buffers, null, null, !online))
 				{
+					// A reused worker takes the mode of the file it is given, as CreateRollMapProcessingClass reuses it.
+					processing.SetDefectFile(file, ticket, online);
 					processing.SelectStorageIndicies(1, -1, 0x5u);
 					Assert.True(SequentialTasks.ConcurrentTasksQLink.TryTake(out SequentialTask task, 5000));
 					ShowDefectImageTask show = Assert.IsType<ShowDefectImageTask>(task);
