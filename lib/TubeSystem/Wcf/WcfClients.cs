@@ -65,10 +65,6 @@ namespace RemotableObjects.WcfClient
 			}
 			defectCount += data.Defects.Length;
 			trackEventCount += data.TrackEvents.Length;
-			if (data.Defects.Length + data.TrackEvents.Length > 0)
-			{
-				ExternalUpdateAllPresenters(NotifyAction.DataChanged);
-			}
 		}
 
 		public void LivePositionSetToMaximum(double position, int repeatCounterTotal)
