@@ -596,7 +596,8 @@ namespace TubeWorkflowEditor
 		}
 
 		/// <summary>
-		/// Close on a faulted WCF channel throws, so a faulted channel is aborted instead.
+		/// Close on a faulted WCF channel throws, so a faulted channel is aborted instead, and so is
+		/// one whose Close throws (a server that drops an unused session without answering).
 		/// </summary>
 		protected static void CloseAlsoFaulted(IContextChannel wcfDataChannel)
 		{
@@ -606,7 +607,14 @@ namespace TubeWorkflowEditor
 			}
 			else
 			{
-				wcfDataChannel.Close();
+				try
+				{
+					wcfDataChannel.Close();
+				}
+				catch (CommunicationException)
+				{
+					wcfDataChannel.Abort();
+				}
 			}
 		}
 
@@ -908,8 +916,12 @@ namespace TubeWorkflowEditor
 		{
 			LoadCurrentOfflineWorkflow(roll);
 			// Rolls from the pending queue are always editable. Other rolls are editable only when
-			// the start parameter allows editing any roll.
-			CanEdit = (isFromPendingQueue || WorkflowEditorStartParameters.Instance.CanEditAnyRoll);
+			// the start parameter allows editing any roll. Going online (no roll) leaves CanEdit to
+			// the live roll's setup, or as it was while the server is down.
+			if (roll != null)
+			{
+				CanEdit = (isFromPendingQueue || WorkflowEditorStartParameters.Instance.CanEditAnyRoll);
+			}
 		}
 
 		private void ZoomViewWindowSetup(BitmapImage aStartBitmap)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 using RemotableObjects.WcfService.Interface;
 using TubeContracts.Rollmap;
@@ -45,6 +46,10 @@ namespace InspectionServer
 			serviceHost.AddServiceEndpoint(typeof(IWcfRollHistoryContract), binding, "RollHistory");
 			serviceHost.AddServiceEndpoint(typeof(IWcfJobContract), binding, "Job");
 			serviceHost.AddServiceEndpoint(typeof(IWcfWorkflowContract), binding, "Workflow");
+			// A real server accepts at once and holds many sessions; mono's thread pool grows slowly
+			// and its default throttle allows 10 sessions. These are .NET Framework 4's defaults.
+			ThreadPool.SetMinThreads(16 * Environment.ProcessorCount, 16 * Environment.ProcessorCount);
+			serviceHost.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 16 * Environment.ProcessorCount, MaxConcurrentSessions = 100 * Environment.ProcessorCount, MaxConcurrentInstances = 116 * Environment.ProcessorCount });
 			service.StartRoll();
 			serviceHost.Open();
 			Console.WriteLine("InspectionServer ready on " + address);

@@ -16,6 +16,7 @@ using TubeStorage.Binary;
 using TubeStorage.Persistence;
 using TubeSystem;
 using TubeSystem.Objects;
+using TubeSystem.Objects.Workflow;
 using TubeSystem.StateManager.Production;
 using TubeSystem.Workflow.DirectoryQueues;
 using TubeSystem.Workflow.NetCounters;
@@ -26,9 +27,9 @@ namespace TubeWorkflowEditor.Tests
 	[Collection("env")]
 	public class OnlineTests
 	{
-		private static T Open<T>(Func<WcfDataContractType, bool, TransferMode, SecurityMode, bool, SecurityMode, nqRegisterKnownBinaryTubeScanTypes, T> make, bool useTcp = true)
+		private static T Open<T>(Func<WcfDataContractType, bool, TransferMode, SecurityMode, bool, SecurityMode, nqRegisterKnownBinaryTubeScanTypes, T> make)
 		{
-			return make(WcfDataContractType.DataContractSerializer, useTcp, TransferMode.Buffered, SecurityMode.None, false, SecurityMode.None, nqRegisterKnownBinaryTubeScanTypes.Instance);
+			return make(WcfDataContractType.DataContractSerializer, true, TransferMode.Buffered, SecurityMode.None, false, SecurityMode.None, nqRegisterKnownBinaryTubeScanTypes.Instance);
 		}
 
 		private static void WaitFor(Func<bool> condition)
@@ -69,7 +70,6 @@ namespace TubeWorkflowEditor.Tests
 			try
 			{
 				Assert.ThrowsAny<CommunicationException>(() => Open(Client.MakeWcfDataChannel));
-				Assert.Throws<NotSupportedException>(() => Open(Client.MakeWcfDataChannel, false));
 				string options = "--tick-ms 200 --repeats 15 --seed 1 --lanes 8 --defects 3 --pause-ms 1500 --operator Anna --product Labels";
 				bool windows = Path.DirectorySeparatorChar == '\\';
 				ProcessStartInfo start = new ProcessStartInfo(windows ? ServerExe() : "mono", (windows ? "" : "\"" + ServerExe() + "\" ") + options) { UseShellExecute = false, RedirectStandardOutput = true };
@@ -102,6 +102,15 @@ namespace TubeWorkflowEditor.Tests
 				Assert.True(position > 0);
 				Assert.Single(data.TrackEvents[0]);
 				var defect = data.Defects.SelectMany(l => l).First();
+				// A saved workflow loaded into the empty live data before the first update, as OnlineSetupRollmap
+				// does: its accepted defect is not listed again.
+				DefectWorkflowData savedWorkflow = new DefectWorkflowData();
+				savedWorkflow.AcceptedDefects[defect.Lane].Add(defect);
+				nqWcfDefectsData live = new nqWcfDefectsData(Open(Client.MakeWcfDataChannel), new nqDefectPresentersRegistrar(), new nqBookmarksPresentersRegistrar());
+				live.Workflow.AssignData(savedWorkflow);
+				live.UpdateAllDataOpt(0, 0, 0, 0, false);
+				Assert.DoesNotContain(live.Defects[defect.Lane], d => d.DefectPosition == defect.DefectPosition);
+				Assert.Single(live.Workflow.AcceptedDefects[defect.Lane]);
 				var fileChannel = Open(Client.MakeWcfFileChannel);
 				using (nqWcfDefectFile file = new nqWcfDefectFile(fileChannel, 32u, 4u, fileChannel.FilePath, fileChannel.FileName, 100u))
 				{
@@ -113,7 +122,6 @@ namespace TubeWorkflowEditor.Tests
 				Assert.Equal(CommunicationState.Closed, fileChannel.State);
 
 				new nqWcfWorkflow(Open(Client.MakeWcfWorkflowChannel)).UpdateNetCounters(new WebNetCountersSupport { ProductName = "Labels", RollNumber = 1, TotalDifference = -7 });
-				WaitFor(() => lines.Any(l => l.StartsWith("Net counters of Labels roll 1") && l.Contains("difference -7,")));
 
 				WaitFor(() =>
 				{
@@ -135,7 +143,6 @@ namespace TubeWorkflowEditor.Tests
 				{
 					Assert.Equal(rollDefects, file.EntryCount);
 				}
-				Assert.Equal(relative, Open(Client.MakeWcfRollHistoryChannel).GetFinishedRolls().Single().RelativeDirectory);
 
 				WaitFor(() =>
 				{

@@ -42,7 +42,8 @@ namespace RemotableObjects.WcfClient
 		}
 
 		/// <summary>
-		/// Adds the defects and track events that the server recorded since the last call. When the server
+		/// Adds the defects and track events that the server recorded since the last call, leaving out the
+		/// defects that a loaded workflow holds as accepted (same lane and position). When the server
 		/// holds fewer than were added here, a new roll has started: everything is cleared and read again.
 		/// </summary>
 		public void UpdateAllDataOpt(uint wasteZonesFront, uint wasteZonesBack, uint enabledLaneMask, uint groupLaneMask1left, bool autoLoadMask)
@@ -57,7 +58,10 @@ namespace RemotableObjects.WcfClient
 			}
 			foreach (nqWcfLaneRecord defect in data.Defects)
 			{
-				rmwAddLaneDefect(defect.Track, defect.Position, defect.DefectStorageIndex, defect.EventStorageIndex);
+				if (!Workflow.AcceptedDefects[defect.Track].Exists(a => a.DefectPosition == defect.Position))
+				{
+					rmwAddLaneDefect(defect.Track, defect.Position, defect.DefectStorageIndex, defect.EventStorageIndex);
+				}
 			}
 			foreach (nqWcfLaneRecord trackEvent in data.TrackEvents)
 			{
