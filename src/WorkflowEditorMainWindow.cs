@@ -2388,8 +2388,8 @@ namespace TubeWorkflowEditor
 		private void SaveWorkflow(string aCompletePath)
 		{
 			// Writes only if the directory exists and some edit exists, i.e. accepted defects,
-			// ignore zones or waste zones. Otherwise any earlier files stay as they are.
-			if (Directory.Exists(Path.GetDirectoryName(aCompletePath)) && (defectsData.Workflow.AcceptedDefects.Any((nqListLaneError f) => f.Count > 0) || defectsData.Workflow.UserIgnoreZoneCollection.Count() > 0 || defectsData.Workflow.UserWasteZoneCollection.Count() > 0))
+			// ignore zones, waste zones or disabled lanes. Otherwise any earlier files stay as they are.
+			if (Directory.Exists(Path.GetDirectoryName(aCompletePath)) && (defectsData.Workflow.AcceptedDefects.Any((nqListLaneError f) => f.Count > 0) || defectsData.Workflow.UserIgnoreZoneCollection.Count() > 0 || defectsData.Workflow.UserWasteZoneCollection.Count() > 0 || defectsData.Workflow.UserLaneState.Any((nqLaneState f) => f.HasFlag(nqLaneState.UserDisabled))))
 			{
 				TubeScanWorkflow tubeScanWorkflow = new TubeScanWorkflow
 				{
@@ -2739,6 +2739,8 @@ namespace TubeWorkflowEditor
 				SaveAndClearWorkflowAndRollData(DefectWorkflowData.ClearWorkflowMode.ResetWorkflow);
 				TubeScanWorkflow tubeScanWorkflow = LoadWorkflow(fileName, CurrentDefectsDataInstance);
 				CurrentRoll = tubeScanWorkflow.OrderPart;
+				CurrentOrderAbsoluteDirectory = tubeScanWorkflow.OrderPart.AbsoluteDirectory;
+				CurrentOrderRelativeDirectoryOrTicketName = tubeScanWorkflow.OrderPart.RelativeDirectory;
 				OfflineSetupRollMap(tubeScanWorkflow.OrderPart.AbsoluteDirectory, "rollmap", OfflineDefectsDataInstance.Workflow);
 			}
 		}

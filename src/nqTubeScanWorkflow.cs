@@ -15,8 +15,8 @@ namespace TubeWorkflowEditor
         /// <summary>
         /// Both fields may be null when a workflow carries none.
         /// </summary>
-        public RollTicket OrderPart;
         public List<nqUserWasteZone> UserWasteZones;
         public int[] UserDisabledLanes;
+        public RollTicket OrderPart;
     }
 }

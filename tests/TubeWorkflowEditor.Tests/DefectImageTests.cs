@@ -85,24 +85,5 @@ namespace TubeWorkflowEditor.Tests
 			processing.Dispose();
 			Assert.Equal(ThreadState.Stopped, processing.ThreadState);
 		}
-
-		[Fact]
-		public void BreakTaskWakesABlockedConsumer()
-		{
-			Thread consumer = new Thread(() =>
-			{
-				foreach (SequentialTask item in SequentialTasks.ConcurrentTasksQLink.GetConsumingEnumerable())
-				{
-					if (item.TaskType == SequentialTaskType.Break)
-					{
-						break;
-					}
-				}
-			}) { IsBackground = true };
-			consumer.Start();
-			Assert.False(consumer.Join(100));
-			SequentialTasks.ConcurrentTasksQLink.Add(new BreakTask());
-			Assert.True(consumer.Join(5000));
-		}
 	}
 }

@@ -186,6 +186,25 @@ namespace TubeWorkflowEditor.Tests
 			Assert.Equal(4, queues.GetCurrentProductionRoll("r4").RollNumber);
 		}
 
+		/// <summary>
+		/// The roll management window reads every ticket of its queue on each change: the reads reuse one serializer
+		/// (another test may build the one of TubeScanWorkflow meanwhile).
+		/// </summary>
+		[Fact]
+		public void TicketReadsLoadNoAssemblyEach()
+		{
+			PressRollTicketQueues queues = new PressRollTicketQueues(dir);
+			queues.Input.Enqueue(new RollTicket { RelativeDirectory = "r1" });
+			Func<int> generated = () => AppDomain.CurrentDomain.GetAssemblies().Count(a => a.GetName().Name == "Microsoft.GeneratedCode");
+			Assert.Single(queues.Input.Items);
+			int before = generated();
+			for (int i = 0; i < 20; i++)
+			{
+				Assert.Single(queues.Input.Items);
+			}
+			Assert.InRange(generated() - before, 0, 1);
+		}
+
 		[Fact]
 		public void WatcherEventFiresWhenInputChanges()
 		{

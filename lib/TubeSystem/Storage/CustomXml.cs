@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -36,6 +37,16 @@ namespace TubeStorage.Xml
 
 	public static class CustomXmlSerializer
 	{
+		private static readonly ConcurrentDictionary<Tuple<Type, string>, XmlSerializer> Serializers = new ConcurrentDictionary<Tuple<Type, string>, XmlSerializer>();
+
+		/// <summary>
+		/// One serializer per type and root name: each new XmlSerializer with a root attribute loads an assembly of its own.
+		/// </summary>
+		internal static XmlSerializer Serializer(Type type, string rootName)
+		{
+			return Serializers.GetOrAdd(Tuple.Create(type, rootName), key => new XmlSerializer(key.Item1, new XmlRootAttribute(key.Item2)));
+		}
+
 		/// <summary>
 		/// Writes value with XmlSerializer under the given root name; the version goes into a comment before the root.
 		/// </summary>
@@ -46,7 +57,7 @@ namespace TubeStorage.Xml
 			{
 				writer.WriteStartDocument();
 				writer.WriteComment(" version " + version + " ");
-				new XmlSerializer(value.GetType(), new XmlRootAttribute(rootName)).Serialize(writer, value);
+				Serializer(value.GetType(), rootName).Serialize(writer, value);
 			}
 		}
 	}
@@ -61,7 +72,7 @@ namespace TubeStorage.Xml
 			using (XmlReader reader = XmlReader.Create(path))
 			{
 				reader.MoveToContent();
-				return (T)new XmlSerializer(typeof(T), new XmlRootAttribute(reader.LocalName)).Deserialize(reader);
+				return (T)CustomXmlSerializer.Serializer(typeof(T), reader.LocalName).Deserialize(reader);
 			}
 		}
 	}

@@ -287,6 +287,7 @@ namespace TubeWpfControls.RollMap
 			{
 				movingZone.IsMoveConfirmed = true;
 				UserWasteZoneChanged?.Invoke(new UserWasteZoneDefinitionEventArgs { IsWebZone = movingZone.IsWebZone, Start = movingZone.Start, Stop = movingZone.Stop, LaneStart = movingZone.LaneStart, LaneStop = movingZone.LaneStop });
+				movingZone.IsMoveConfirmed = false;
 			}
 			else if (dragged && IsDraggingUserWasteZoneEnabled)
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -85,9 +86,19 @@ namespace TubeWpfControls.Workflow
 			}
 		}
 
+		/// <summary>
+		/// A ticket that the server is still writing cannot be read yet: the list stays as it was, and the
+		/// watcher's next event refreshes again.
+		/// </summary>
 		private void Refresh()
 		{
-			ticketList.ItemsSource = SelectedQueue.Items.ToList();
+			try
+			{
+				ticketList.ItemsSource = SelectedQueue.Items.ToList();
+			}
+			catch (IOException)
+			{
+			}
 		}
 
 		protected override void OnClosing(CancelEventArgs e)
