@@ -47,7 +47,7 @@ namespace InspectionServer
 			serviceHost.AddServiceEndpoint(typeof(IWcfJobContract), binding, "Job");
 			serviceHost.AddServiceEndpoint(typeof(IWcfWorkflowContract), binding, "Workflow");
 			// A real server accepts at once and holds many sessions; mono's thread pool grows slowly
-			// and its default throttle allows 10 sessions. These are .NET Framework 4's defaults.
+			// and its default throttle allows 10 sessions. The throttle takes .NET Framework 4's defaults.
 			ThreadPool.SetMinThreads(16 * Environment.ProcessorCount, 16 * Environment.ProcessorCount);
 			serviceHost.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 16 * Environment.ProcessorCount, MaxConcurrentSessions = 100 * Environment.ProcessorCount, MaxConcurrentInstances = 116 * Environment.ProcessorCount });
 			service.StartRoll();
