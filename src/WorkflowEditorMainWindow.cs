@@ -314,13 +314,16 @@ namespace TubeWorkflowEditor
 			}
 			set
 			{
-				// Clearing the online instance also disposes the defect file client. The next read
-				// of the getter then builds every WCF channel again through
-				// CreateDefectsDataInstanceAsClient.
+				// Clearing the online instance also disposes the defect file client and closes the
+				// data, config and roll history channels. The next read of the getter then builds
+				// every WCF channel again through CreateDefectsDataInstanceAsClient.
 				if (mOnlineDefectsDataInstance != null && value == null && wcfDefectFile != null)
 				{
 					wcfDefectFile.Dispose();
 					wcfDefectFile = null;
+					CloseAlsoFaulted(wcfDataChannel);
+					CloseAlsoFaulted(wcfConfigChannel);
+					CloseAlsoFaulted(wcfRollHistoryChannel);
 				}
 				mOnlineDefectsDataInstance = value;
 			}
@@ -2896,7 +2899,7 @@ namespace TubeWorkflowEditor
 			{
 				if (commandIgnoreZone == null)
 				{
-					commandIgnoreZone = new EditorCommands.CheckedRelayCommand(this, null, (object p) => RemoveIgnoreZoneEnabled && CanEdit, delegate(bool p)
+					commandIgnoreZone = new EditorCommands.CheckedRelayCommand(this, null, (object p) => CanEdit, delegate(bool p)
 					{
 						SetDraggingUserIgnoreZoneEnabled(p);
 					}, (object p) => IsDraggingUserIgnoreZoneEnabled);

@@ -32,12 +32,16 @@ namespace TubeWorkflowEditor
 				}
 
 				// The copy runs between Lock and Unlock, so the buffer stays locked while pixels
-				// are written into the bitmap.
+				// are written into the bitmap, and is unlocked also when the copy throws.
 				aInputBuffer.Lock();
+				try
 				{
 					aInputBuffer.WritePixels1Bpp(ref aOutputBitmap, 0, 0, aPixelWidth, aPixelHeight, 0);
 				}
-				aInputBuffer.Unlock();
+				finally
+				{
+					aInputBuffer.Unlock();
+				}
 			}
 
 			return NewWBCreated;
@@ -68,10 +72,14 @@ namespace TubeWorkflowEditor
 				}
 
 				aInputBuffer.Lock();
+				try
 				{
 					aInputBuffer.WritePixels4Bpp(ref aOutputBitmap, 0, 0, aPixelWidth, aPixelHeight, 0);
 				}
-				aInputBuffer.Unlock();
+				finally
+				{
+					aInputBuffer.Unlock();
+				}
 			}
 
 			return NewWBCreated;

@@ -21,7 +21,7 @@ namespace TubeWorkflowEditor
             nqFileDialogViewModel lModel = (nqFileDialogViewModel)lOpenFileDialog.DataContext;
 
 
-            lModel.ShowFavorites = true;
+            lModel.ShowFavorites = favorites;
             lModel.ShowLocalTubeStorage = true;
             lModel.LocalTubeStorageMapPath = @"C:\RENLATIXStorage";
             lModel.AddFileFilterExtension("Workflow Files (*.tswf)|*.tswf");
